@@ -725,6 +725,11 @@ public class TextPanel : Panel
         {
             tpanel.textbank.Step1edit((char)e.KeyCode);
         }
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            e.SuppressKeyPress = e.Control && (e.KeyCode == Keys.C || e.KeyCode == Keys.X);
+            base.OnKeyDown(e);
+        }
 
         private List<int> li = new List<int>();
         public MyRich(TextPanel tpaneltf)

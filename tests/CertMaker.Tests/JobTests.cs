@@ -100,6 +100,34 @@ public class JobTests
     }
 
     [Fact]
+    public void Copy_cut_and_paste_keep_the_marks()
+    {
+        var f = H.NewForm();
+        H.Run(f,
+            () => H.Focus(f),
+            () => H.X("type abcdef"),
+            () => H.Select(f, 0, 3),
+            () => H.X("key ctrl+s"),
+            () => H.Select(f, 0, 3),
+            () => H.X("key ctrl+c"),
+            () => { Assert.Equal("abc", Clipboard.GetText()); f.textbank.setcursori(6); },
+            () => H.X("key ctrl+v"),
+            () =>
+            {
+                Assert.Equal("abcdefabc", f.textbank.text);
+                Assert.Equal("222000222", H.Marks(f));
+                H.Select(f, 3, 6);
+            },
+            () => H.X("key ctrl+x"),
+            () => { Assert.Equal("abcabc", f.textbank.text); f.textbank.setcursori(0); },
+            () => H.X("key ctrl+v"),
+            () => { Assert.Equal("defabcabc", f.textbank.text); Assert.Equal("000222222", H.Marks(f)); Clipboard.SetText("xy"); },
+            () => H.X("key ctrl+v"),
+            () => Assert.Equal("defxyabcabc", f.textbank.text),
+            () => Assert.Equal("00000222222", H.Marks(f)));
+    }
+
+    [Fact]
     public void Undo_and_redo_step_through_text_and_marks()
     {
         var f = H.NewForm();
