@@ -609,6 +609,7 @@ public class MyForm : Form
         {
             System.Drawing.Graphics graph = e.Graphics;
             float pix = panele.Lpixel;
+            graph.ResetTransform();
             graph.TranslateTransform(panele.Lmm * 4, panele.Tmm * 4);
             textpanel.setfontprint();
             if (!menu_Mode_Vertical.Checked)

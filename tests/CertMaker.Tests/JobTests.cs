@@ -328,6 +328,35 @@ public class JobTests
         Assert.Equal("前文拝啓\n本文\f敬具", File.ReadAllText(dst));
     }
 
+    // Needs the PDF printer of the README (cups + printer-driver-cups-pdf); .ci/run sets it up.
+    [Fact]
+    public void Print_draws_every_page_of_the_range_on_the_chosen_printer()
+    {
+        string dir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
+        var f = H.NewForm();
+        System.Collections.Generic.List<string> asked = null;
+        H.Run(f,
+            () => H.Type(f, "一\f二"),
+            () =>
+            {
+                H.Item(f, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "A4").PerformClick();
+                asked = H.Answer("OK");
+                H.Item(f, "ファイル(&F)", "印刷").PerformClick();
+            });
+        Assert.Equal(new[] { "DialogBoxPages" }, asked);
+        string pdf = null;
+        for (int i = 0; i < 120 && pdf == null; i++, System.Threading.Thread.Sleep(500))
+            pdf = Directory.Exists(dir) ? Directory.GetFiles(dir).Except(before).FirstOrDefault() : null;
+        Assert.NotNull(pdf);
+        System.Threading.Thread.Sleep(1000);
+        Assert.Contains("Pages:           2", H.Output("pdfinfo", pdf));
+        // each page starts from the same corner: the grid's top left stands where it stands on page 1
+        string png = Path.Combine(Path.GetTempPath(), "certmaker-print");
+        H.Output("pdftoppm", "-r 20 -png " + pdf + " " + png);
+        Assert.Equal(H.TopLeftInk(png + "-1.png"), H.TopLeftInk(png + "-2.png"));
+    }
+
     [Fact]
     public void Exit_asks_to_save_and_the_grip_and_wheel_work()
     {
