@@ -164,7 +164,7 @@ public class MyForm : Form
             // if boxitem1 = default printer
             PrinterSettings pps1 = (PrinterSettings)hsettingbyitempr[item1];
             string ppsname1 = pps1.PrinterName;
-            if (ppsname1 == prdefo)
+            if (ppsname1 == printernametoset)
             {
                 bprd = true;
             }

@@ -270,7 +270,6 @@ public class JobTests
                 f.textbank.modifs = new System.Collections.Generic.List<int> { 3, 3, 0, 9, 9 };
                 H.Answer("Save", path);
                 H.Item(f, "ファイル(&F)", "名前をつけて保存(&S)").PerformClick();
-                f.menu_File_Swapdir.PerformClick();
             });
         Assert.Equal(";IPAPGothic,Blue,True,True,True,15,12,12,7,12,20.5,30,;00,32,03,95,;ab①cd", File.ReadAllText(path));
 
@@ -299,7 +298,6 @@ public class JobTests
                 Assert.Equal(20.5f, g.panele.Lmm);
                 Assert.Equal(30f, g.panele.Tmm);
                 Assert.False(g.edited);
-                g.menu_File_Swapdir.PerformClick();
             });
     }
 
@@ -326,6 +324,31 @@ public class JobTests
                 H.Item(f, "ファイル(&F)", "プレーン名前をつけて保存(&P)").PerformClick();
             });
         Assert.Equal("前文拝啓\n本文\f敬具", File.ReadAllText(dst));
+    }
+
+    // Needs the PDF printer of the README (cups + printer-driver-cups-pdf); .ci/run sets it up.
+    [Fact]
+    public void Printer_paper_and_orientation_are_in_force_at_the_next_start()
+    {
+        var f = H.NewForm();
+        H.Run(f, () =>
+        {
+            H.Item(f, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "8x10").PerformClick();
+            f.menu_File_Swapdir.PerformClick();
+            H.Item(f, "ファイル(&F)", "終了(&E)").PerformClick();
+        });
+        var g = new MyForm { Text = "CertMakerTest" };
+        H.Run(g, () =>
+        {
+            Assert.Equal("8x10", g.PPSZCIz.PaperName);
+            Assert.True(H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF").Checked);
+            Assert.True(H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "8x10").Checked);
+            Assert.True(g.menu_File_Swapdir.Checked);
+            Assert.Equal(g.PPSZCIz.Height * 0.254f, g.paperwidthmm);
+            g.menu_File_Swapdir.PerformClick();
+            Assert.Equal(g.PPSZCIz.Width * 0.254f, g.paperwidthmm);
+            Assert.Equal(g.PPSZCIz.Height * 0.254f, g.paperheightmm);
+        });
     }
 
     // Needs the PDF printer of the README (cups + printer-driver-cups-pdf); .ci/run sets it up.
