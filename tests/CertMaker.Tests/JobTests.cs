@@ -123,8 +123,7 @@ public class JobTests
             () => H.X("key ctrl+v"),
             () => { Assert.Equal("defabcabc", f.textbank.text); Assert.Equal("000222222", H.Marks(f)); Clipboard.SetText("xy"); },
             () => H.X("key ctrl+v"),
-            () => Assert.Equal("defxyabcabc", f.textbank.text),
-            () => Assert.Equal("00000222222", H.Marks(f)));
+            () => { Assert.Equal("defxyabcabc", f.textbank.text); Assert.Equal("00000222222", H.Marks(f)); });
     }
 
     [Fact]
