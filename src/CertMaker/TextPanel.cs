@@ -199,6 +199,7 @@ public class TextPanel : Panel
         Region[] rs = g.MeasureCharacterRanges(str, font,
             new Rectangle(0, 0, 100, 100), fmt);
         RectangleF bounds = rs[0].GetBounds(g);
+        rs[0].Dispose();
         return bounds.Width;
     }
 
@@ -302,6 +303,7 @@ public class TextPanel : Panel
 
     protected override void OnSizeChanged(EventArgs e)
     {
+        base.OnSizeChanged(e);
         setETshift();
         setSTshift();
     }
@@ -875,6 +877,7 @@ public class TextPanel : Panel
             float yh = par.getNT();
             g.DrawLine(pen, scrxmm, 0.5f * IT - centershiftNNN, scrxmm, (yh - 1 + 0.5f) * IT + centershiftSSS);
         }
+        pen.Dispose();
         horizcommon(g, textbank.pls[page - 1], IA, IT, line0, line0r);
     }
 
@@ -929,6 +932,7 @@ public class TextPanel : Panel
             }
             g.DrawLine(pen, -(par.getNT() - 1 + 0.5f) * IT - centershiftWWW, fixwidth, -(0.5f + x) * IT + centershiftEEE, fixwidth);
         }
+        pen.Dispose();
         verticommon(g, textbank.pls[page - 1], IA, IT, line0, line0r, strmode);
     }
     private void verticommon
@@ -1005,5 +1009,6 @@ public class TextPanel : Panel
                         (np.A + (textbank.wofi[isrc] * 0.5f)) * IA - plusdis);
             }
         }
+        sfmt.Dispose();
     }
 }

@@ -193,6 +193,7 @@ public class DesignPanel : Panel
 	{
 		float f = 2;
 
+		if (this.bmbasez != null) this.bmbasez.Dispose();
 		this.bmbasez = new Bitmap((int)(par.paperwidthmm * f) + 1, (int)(par.paperheightmm * f) + 1);
 
 		this.Width = this.bmbasez.Width;
@@ -214,6 +215,7 @@ public class DesignPanel : Panel
 
 			if (i > this.Width) break;
 		}
+		gr.Dispose();
 		this.Invalidate();
 	}
 
@@ -313,7 +315,7 @@ public class DesignPanel : Panel
 			g.DrawLine(myBlackPen, whiteEpixel + 4f * f, (int)Tpixel, whiteEpixel + 4f * f, whiteSpixel);
 		}
 
-		Pen redpen = new Pen(Color.Red, 1f);
+		Pen redpen = Pens.Red;
 
 		g.DrawLine(redpen, (int)Lpixel, 0, (int)Lpixel, pheight);
 		g.DrawLine(redpen, (int)whiteEpixel, 0, (int)whiteEpixel, pheight);

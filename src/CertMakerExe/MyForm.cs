@@ -10,6 +10,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 
@@ -161,10 +162,10 @@ public class MyForm : Form
         foreach (ToolStripMenuItem item1 in menu_File_Printerz.DropDownItems)
         {
             bool bprd = false;
-            // if boxitem1 = default printer
+            // if boxitem1 = chosen printer
             PrinterSettings pps1 = (PrinterSettings)hsettingbyitempr[item1];
             string ppsname1 = pps1.PrinterName;
-            if (ppsname1 == printernametoset)
+            if (ppsname1 == printername)
             {
                 bprd = true;
             }
@@ -176,7 +177,7 @@ public class MyForm : Form
                 string ppsnov = ppsz.PaperName;
                 string ppsnox = ppsz.ToString();
 
-                if (bprd && ppsnox == strpapersizetoset)
+                if (bprd && item.Checked)
                     PPSZCIz = ppsz;
 
                 if (menu_File_Precisez.Checked)
@@ -252,6 +253,11 @@ public class MyForm : Form
 
             //--------------------------------------------------------
 
+            if (!Regex.IsMatch(strlenstat, @"^;([^,;]*,){12};(\d\d+,)*;"))
+            {
+                MessageBox.Show("jctファイルではありません。");
+                return;
+            }
             textbank.setcursori(0);
 
             string strlen = strlenstat;
@@ -278,7 +284,7 @@ public class MyForm : Form
             fontselect(s1);
             linecolor = (Color)hashc[s2];
             menu_Mode_Vertical.Checked = (s3 == "True");
-            if (s4 == "True")
+            if (s4 == "True" && menu_Mode_Bag != null)
                 menu_Mode_Bag.Checked = true;
             menu_File_Swapdir.Checked = (s5 == "True");
             controlPanel.comboNA.SelectedItem = s6;
@@ -403,12 +409,14 @@ public class MyForm : Form
         saveFileDialog1.RestoreDirectory = true;
         if (saveFileDialog1.ShowDialog() == DialogResult.OK)
         {
-            FileStream stream = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            StreamWriter writer = new StreamWriter(stream, Encoding.Default);
+            using (FileStream stream = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                StreamWriter writer = new StreamWriter(stream, Encoding.Default);
 
-            writer.Write(strlenstat);
-            writer.Flush();
-            stream.Close();
+                writer.Write(strlenstat);
+                writer.Flush();
+                stream.Close();
+            }
             edited = false;
         }
     }
@@ -477,11 +485,13 @@ public class MyForm : Form
         if (saveFileDialog1.ShowDialog() == DialogResult.OK)
         {
             filename = saveFileDialog1.FileName;
-            FileStream stream = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            StreamWriter writer = new StreamWriter(stream, Encoding.Default);
-            writer.Write(strpage);
-            writer.Flush();
-            stream.Close();
+            using (FileStream stream = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                StreamWriter writer = new StreamWriter(stream, Encoding.Default);
+                writer.Write(strpage);
+                writer.Flush();
+                stream.Close();
+            }
             edited = false;
         }
     }
@@ -924,6 +934,7 @@ public class MyForm : Form
     //--------------------------------------------------------------------------->
     protected override void OnSizeChanged(EventArgs e)
     {
+        base.OnSizeChanged(e);
         textpanel.resize();
         endpanel.Location = new Point(Size.Width - 16 - 20, Size.Height - 60);
     }

@@ -73,8 +73,8 @@ public class TextBank
         {
             modifs.Add(0);
         }
-        Step2();
         setcursori(0);
+        Step2();
     }
 
     public string text

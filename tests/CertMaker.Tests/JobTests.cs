@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -138,7 +139,17 @@ public class JobTests
             () => { Assert.Equal("ab", f.textbank.text); Assert.Equal("00", H.Marks(f)); H.X("key ctrl+z"); },
             () => { Assert.Equal("a", f.textbank.text); H.X("key ctrl+shift+z"); },
             () => H.X("key ctrl+shift+z"),
-            () => { Assert.Equal("ab", f.textbank.text); Assert.Equal("44", H.Marks(f)); });
+            () => { Assert.Equal("ab", f.textbank.text); Assert.Equal("44", H.Marks(f)); },
+            () =>
+            {
+                // a shorter text loaded over it: undo, then redo to it, puts the cursor where the load put it
+                f.textpanel.callpurgetext("x");
+                f.textbank.tobefore();
+                f.textbank.Step2();
+                f.textbank.tofore();
+                f.textbank.Step2();
+                Assert.Equal(0, f.textbank.getcursori());
+            });
     }
 
     [Fact]
@@ -272,8 +283,9 @@ public class JobTests
             });
         Assert.Equal(";IPAPGothic,Blue,True,True,True,15,12,12,7,12,20.5,30,;00,32,03,95,;ab①cd", File.ReadAllText(path));
 
+        string txt = Path.Combine(Path.GetTempPath(), "certmaker-letter.txt");
         var g = H.NewForm();
-        System.Collections.Generic.List<string> asked = null;
+        System.Collections.Generic.List<string> asked = null, notjct = null;
         H.Run(g,
             () => H.Type(g, "x"),
             () =>
@@ -297,7 +309,24 @@ public class JobTests
                 Assert.Equal(20.5f, g.panele.Lmm);
                 Assert.Equal(30f, g.panele.Tmm);
                 Assert.False(g.edited);
+                File.WriteAllText(txt, "拝啓,");
+                notjct = H.Answer("OK");
+                H.Answer("Open", txt);
+                H.Item(g, "ファイル(&F)", "開く(&O)").PerformClick();
+                Assert.Equal(new[] { "jctファイルではありません。" }, notjct);
+                Assert.Equal("ab①cd", g.textbank.text);
             });
+
+        // bag binding kept from a horizontal page, opened where vertical writing was never chosen
+        File.WriteAllText(path, ";IPAGothic,Blue,False,True,False,26,20,14,7,12,20,30,;02,;ab");
+        var h = H.NewForm();
+        H.Run(h, () =>
+        {
+            H.Answer("Open", path);
+            H.Item(h, "ファイル(&F)", "開く(&O)").PerformClick();
+            Assert.Equal("ab", h.textbank.text);
+            Assert.False(h.menu_Mode_Vertical.Checked);
+        });
     }
 
     [Fact]
@@ -347,6 +376,9 @@ public class JobTests
             g.menu_File_Swapdir.PerformClick();
             Assert.Equal(g.PPSZCIz.Width * 0.254f, g.paperwidthmm);
             Assert.Equal(g.PPSZCIz.Height * 0.254f, g.paperheightmm);
+            H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "A4").PerformClick();
+            H.Item(g, "ファイル(&F)", "紙サイズの詳細表示").PerformClick();
+            Assert.Equal("A4", g.PPSZCIz.PaperName);
         });
     }
 
@@ -397,6 +429,11 @@ public class JobTests
             () =>
             {
                 Assert.True(f.textpanel.vscrz.getbase() > 0);
+                // the scroll bar's thumb and arrows keep one painter each however often they move or resize
+                var paint = typeof(Control).GetField("PaintEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var events = typeof(System.ComponentModel.Component).GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (Control part in f.textpanel.vscrz.Controls)
+                    Assert.Single(((System.ComponentModel.EventHandlerList)events.GetValue(part))[paint].GetInvocationList());
                 H.X("mousemove " + H.Screen(f.Controls.OfType<Panel>().First(p => p.Cursor == Cursors.SizeNWSE), 10, 17)); // below the scroll bar
             },
             () => H.X("mousedown 1"),

@@ -101,6 +101,7 @@ public class Scroll:Panel {
 	Panel btfrom = new Panel();
 	Panel btto = new Panel();
 	Panel btM = new Panel();
+	PaintEventHandler paintform,painttoof,paintM;
 
 // constuctor
 
@@ -214,6 +215,7 @@ public class Scroll:Panel {
 	}
 
 	void _setwhkernel(){
+		btfrom.Paint-=paintform;btto.Paint-=paintform;btfrom.Paint-=painttoof;btto.Paint-=painttoof;
 		if(this.Width > this.Height){
 			Q=this.Height;
 			pwhole=this.Width-Q-Q;
@@ -222,17 +224,17 @@ public class Scroll:Panel {
 			if(inversef){toof=btfrom;form=btto;}
 			form.SetBounds(0,0,Q,Q);
 			toof.SetBounds(pwhole+Q,0,Q,Q);
-			form.Paint+=delegate(Object o,PaintEventArgs e){
+			form.Paint+=paintform=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
-				Pen pn=new Pen(Color.Black);
+				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q*3/4);
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q/4);
 			};
-			toof.Paint+=delegate(Object o,PaintEventArgs e){
+			toof.Paint+=painttoof=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
-				Pen pn=new Pen(Color.Black);
+				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q*3/4,Q/2,Q/2,Q*3/4);
 				g.DrawLine(pn,Q*3/4,Q/2,Q/2,Q/4);
 			};
@@ -244,17 +246,17 @@ public class Scroll:Panel {
 			if(inversef){toof=btfrom;form=btto;}
 			form.SetBounds(0,0,Q,Q);
 			toof.SetBounds(0,pwhole+Q,Q,Q);
-			form.Paint+=delegate(Object o,PaintEventArgs e){
+			form.Paint+=paintform=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
-				Pen pn=new Pen(Color.Black);
+				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q/4);
 				g.DrawLine(pn,Q*3/4,Q/2,Q/2,Q/4);
 			};
-			toof.Paint+=delegate(Object o,PaintEventArgs e){
+			toof.Paint+=painttoof=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
-				Pen pn=new Pen(Color.Black);
+				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q*3/4);
 				g.DrawLine(pn,Q*3/4,Q/2,Q/2,Q*3/4);
 			};
@@ -287,10 +289,11 @@ public class Scroll:Panel {
 			if(inversef)btM.SetBounds(0,pwhole+Q-pbase-pview,Q,pview);
 			else btM.SetBounds(0,Q+pbase,Q,pview);
 		}
-		btM.Paint+= delegate(Object o,PaintEventArgs e){
+		btM.Paint-=paintM;
+		btM.Paint+=paintM=delegate(Object o,PaintEventArgs e){
 			Graphics g=e.Graphics;
 			g.Clear(Color.White);
-			Pen pn=new Pen(Color.Gray);
+			Pen pn=Pens.Gray;
 			g.DrawRectangle(pn,0,0,btM.Width-2,btM.Height-2);
 		};
 	}
