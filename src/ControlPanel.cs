@@ -10,7 +10,7 @@ public class ControlPanel : Panel {
 
 	public ComboBox comboNA=new ComboBox();
 	public ComboBox comboNT=new ComboBox();
-	public Button[] buttoneffectsz=new Button[6];
+	public Button[] buttoneffects=new Button[6];
 	public int combochangeticket=0;
 
 	public ControlPanel(MyForm partf) {
@@ -26,11 +26,11 @@ public class ControlPanel : Panel {
 		labelNT.Text="頁内行数";
 		comboNA.MaxDropDownItems=28;
 		comboNT.MaxDropDownItems=42;
-		int resto=-112;//↑でコントロールを一々幅指定するのが面倒
-		labelNA.SetBounds(resto+122,3,32,30);
-		comboNA.SetBounds(resto+122+36,5,32,20);
-		labelNT.SetBounds(resto+207,3,32,30);
-		comboNT.SetBounds(resto+207+36,5,32,20);
+		int xoffset=-112;//↑でコントロールを一々幅指定するのが面倒
+		labelNA.SetBounds(xoffset+122,3,32,30);
+		comboNA.SetBounds(xoffset+122+36,5,32,20);
+		labelNT.SetBounds(xoffset+207,3,32,30);
+		comboNT.SetBounds(xoffset+207+36,5,32,20);
 		Controls.Add(labelNA);
 		Controls.Add(labelNT);
 		Controls.Add(comboNA);
@@ -39,21 +39,21 @@ public class ControlPanel : Panel {
 		comboNT.Width=40;
 
 		par.setNANT(26,20);
-		prepcombohorizontalz();
+		prepcombohorizontal();
 
 		comboNT.SelectedIndexChanged+=delegate(Object o,EventArgs e){
 			try{
 				par.setNANT(par.getNA(),int.Parse(comboNT.SelectedItem.ToString()));
 			}catch{
-				setasnumb(comboNT,par.getNT());
+				selectnumber(comboNT,par.getNT());
 			}
 			int maxNA=26;
 			if(par.getNT()>26)maxNA=13;
 			else if(par.getNT()>20)maxNA=20;
-			if(par.getNA()>maxNA)setasnumb(comboNA,maxNA);
+			if(par.getNA()>maxNA)selectnumber(comboNA,maxNA);
 			par.textpanel.rich.Select();
 			par.textpanel.resize();
-			setasnumb(comboNA,par.getNA());
+			selectnumber(comboNA,par.getNA());
 			string tor=comboNA.Text;
 			par.setNANT(int.Parse(comboNA.Text),int.Parse(comboNT.Text));
 			par.panele.onsizechanged();
@@ -65,12 +65,12 @@ public class ControlPanel : Panel {
 			try{
 				par.setNANT(int.Parse(comboNA.SelectedItem.ToString()),par.getNT());
 			}catch{
-				setasnumb(comboNA,par.getNA());
+				selectnumber(comboNA,par.getNA());
 			}
 			int maxNT=40;
 			if(par.getNA()>20)maxNT=20;
 			else if(par.getNA()>13)maxNT=26;
-			if(par.getNT()>maxNT)setasnumb(comboNT,maxNT);
+			if(par.getNT()>maxNT)selectnumber(comboNT,maxNT);
 			par.textpanel.rich.Select();
 			par.textpanel.resize();
 			par.setNANT(int.Parse(comboNA.Text),int.Parse(comboNT.Text));
@@ -79,17 +79,17 @@ public class ControlPanel : Panel {
 			par.edited=true;
 		};
 
-		string[] daunm={" ","﹅","﹆","•","◦","―"};
+		string[] marktexts={" ","﹅","﹆","•","◦","―"};
 		int[] ieffects={ 0, 2, 4, 6, 8, 1 };
 		for(int a=0;a<6;a++){
-			buttoneffectsz[a]=new Button();
-			buttoneffectsz[a].SetBounds(240+a*30,4,25,22);
-			buttoneffectsz[a].Text=daunm[a];
-			buttoneffectsz[a].Font=new Font("MS UI Gothic",14);
-			buttoneffectsz[a].Visible=false;
-			buttoneffectsz[a].Click+=delegate(Object o,EventArgs e){
+			buttoneffects[a]=new Button();
+			buttoneffects[a].SetBounds(240+a*30,4,25,22);
+			buttoneffects[a].Text=marktexts[a];
+			buttoneffects[a].Font=new Font("MS UI Gothic",14);
+			buttoneffects[a].Visible=false;
+			buttoneffects[a].Click+=delegate(Object o,EventArgs e){
 				par.edited=true;
-				for(int b=0;b<6;b++)if(o==buttoneffectsz[b]){
+				for(int b=0;b<6;b++)if(o==buttoneffects[b]){
 					par.textbank.regionallysetmodi(ieffects[b]);
 					par.textbank.setcursori(par.textbank._iR);
 					par.textpanel.overpanel.Refresh();
@@ -98,7 +98,7 @@ public class ControlPanel : Panel {
 					return;
 				}
 			};
-			Controls.Add(buttoneffectsz[a]);
+			Controls.Add(buttoneffects[a]);
 		}
 
 		Label labelzoom=new Label();
@@ -108,17 +108,17 @@ public class ControlPanel : Panel {
 
 	public void showeffectbuttons(){
 		for(int a=0;a<6;a++){
-			buttoneffectsz[a].Visible=true;
+			buttoneffects[a].Visible=true;
 		}
 	}
 
 	public void hideeffectbuttons(){
 		for(int a=0;a<6;a++){
-			buttoneffectsz[a].Visible=false;
+			buttoneffects[a].Visible=false;
 		}
 	}
 
-	public void prepcombohorizontalz(){
+	public void prepcombohorizontal(){
 		comboNT.Items.Clear();
 		comboNA.Items.Clear();
 		for(int a=40;a>=2;a--){
@@ -131,11 +131,11 @@ public class ControlPanel : Panel {
 			comboNA.Items.Add(a.ToString());
 		}
 
-		setasnumb(comboNT,par.getNT());
-		setasnumb(comboNA,par.getNA());
+		selectnumber(comboNT,par.getNT());
+		selectnumber(comboNA,par.getNA());
 		if(par.textpanel!=null){
 			if(par.menu_Mode_Design.Checked)return;//編集後 resize がページトップに戻るのを防ぐ
-			par.textpanel.vscrz.setbase(0);
+			par.textpanel.vscr.setbase(0);
 		}
 		par.setNANT(int.Parse(comboNA.Text),int.Parse(comboNT.Text));
 	}
@@ -147,15 +147,15 @@ public class ControlPanel : Panel {
 		for(int a=20;a>=2;a--)comboNA.Items.Add(a.ToString());
 		if(par.getNT()>26||par.getNA()>20)par.setNANT(20,26);
 
-		setasnumb(comboNT,par.getNT());
-		setasnumb(comboNA,par.getNA());
+		selectnumber(comboNT,par.getNT());
+		selectnumber(comboNA,par.getNA());
 		if(par.menu_Mode_Design.Checked)return;//編集後 resize がページトップに戻るのを防ぐ
 		par.textpanel.hscr.setbase(0);
 
 		par.setNANT(int.Parse(comboNA.Text),int.Parse(comboNT.Text));
 	}
 
-	void setasnumb(ComboBox combo,int ntf){
+	void selectnumber(ComboBox combo,int ntf){
 		for(int a=0;a<combo.Items.Count;a++){
 			string strt=combo.Items[a].ToString();
 			int imem=0;

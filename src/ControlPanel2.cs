@@ -19,9 +19,9 @@ public class ControlPanel2 : Panel{
 
 		decimal hbyw=0.65m;
 
-		Label label2=new Label();
-		label2.SetBounds(10,3,39,30);
-		label2.Text="フォント(Point)";
+		Label labelSF=new Label();
+		labelSF.SetBounds(10,3,39,30);
+		labelSF.Text="フォント(Point)";
 		comboSF.SetBounds(50,5,38,20);
 			for(int a=6;a<=72/3;a++){
 				comboSF.Items.Add((a*1.0).ToString());
@@ -33,33 +33,33 @@ public class ControlPanel2 : Panel{
 		comboST.SelectedIndex=0;
 
 		comboSF.SelectedIndexChanged+=delegate(Object o,EventArgs e){
-			decimal resf=decimal.Parse((string)comboSF.SelectedItem);
+			decimal fsize=decimal.Parse((string)comboSF.SelectedItem);
 			if(par.textpanel!=null)par.textpanel.setfsize((string)comboSF.SelectedItem);
 
-			string kanjorgmas=comboSA.SelectedItem.ToString();
+			string SAprevious=comboSA.SelectedItem.ToString();
 			bool isfounded=false;
 			comboSA.Items.Clear();
-			int kanjorg=(int)(1+0.33m*resf*2);
-			for(int a=kanjorg;2*a<=48;a++){
-				string emx=(a*0.5).ToString();
-				comboSA.Items.Add(emx);
-				if(emx==kanjorgmas)isfounded=true;
+			int SAfirst=(int)(1+0.33m*fsize*2);
+			for(int a=SAfirst;2*a<=48;a++){
+				string SAitem=(a*0.5).ToString();
+				comboSA.Items.Add(SAitem);
+				if(SAitem==SAprevious)isfounded=true;
 			}
-			if(isfounded)comboSA.SelectedItem=kanjorgmas;
+			if(isfounded)comboSA.SelectedItem=SAprevious;
 			else comboSA.SelectedIndex=1;
 
-			string gyomasuumas=comboST.SelectedItem.ToString();
+			string STprevious=comboST.SelectedItem.ToString();
 			isfounded=false;
 			comboST.Items.Clear();
-			decimal gyoasrg=decimal.Parse((string)comboSA.SelectedItem);
-			int hoglsrg=(int)(1+hbyw*resf*2);
-			int hoglsrgmin=(int)Math.Ceiling(2.4m*gyoasrg);
-			for(int a=hoglsrg;a<=48;a++){
-				string emrw=(a*0.5).ToString();
-				comboST.Items.Add(emrw);
-				if(emrw==gyomasuumas)isfounded=true;
+			decimal SA=decimal.Parse((string)comboSA.SelectedItem);
+			int STfirst=(int)(1+hbyw*fsize*2);
+			int STfirstmin=(int)Math.Ceiling(2.4m*SA);
+			for(int a=STfirst;a<=48;a++){
+				string STitem=(a*0.5).ToString();
+				comboST.Items.Add(STitem);
+				if(STitem==STprevious)isfounded=true;
 			}
-			if(isfounded)comboST.SelectedItem=gyomasuumas;
+			if(isfounded)comboST.SelectedItem=STprevious;
 			else comboST.SelectedIndex=5;
 			if(par.textpanel==null)return;
 			par.textpanel.rich.Select();
@@ -67,11 +67,11 @@ public class ControlPanel2 : Panel{
 			par.panele.onsizechanged();par.panele.Invalidate();
 			par.edited=true;
 		};
-		Controls.Add(label2);
+		Controls.Add(labelSF);
 		Controls.Add(comboSF);
 
-		Label label4=new Label();
-		label4.Text="歩幅(mm)";
+		Label labelSA=new Label();
+		labelSA.Text="歩幅(mm)";
 
 		comboSF.SelectedIndex=8;//FontFrmNameがどこかの時点で有効になるはずなのでそういう順番でプログラムを書くことが必要
 		string fontorg=comboSF.SelectedItem.ToString();
@@ -79,20 +79,20 @@ public class ControlPanel2 : Panel{
 
 
 		comboSA.SelectedIndexChanged+=delegate(Object o,EventArgs e){
-			decimal gyo1=decimal.Parse(comboSA.SelectedItem.ToString());
-			string gyomasuumas=comboST.SelectedItem.ToString();
+			decimal SA=decimal.Parse(comboSA.SelectedItem.ToString());
+			string STprevious=comboST.SelectedItem.ToString();
 			bool isfounded=false;
 			comboST.Items.Clear();
 			decimal fsize=decimal.Parse((string)comboSF.SelectedItem);
-			int hoglsrg=(int)(1+hbyw*fsize*1.1m);
-			int hoglsrgmin=(int)Math.Ceiling(1.4m*gyo1);
-			if(hoglsrg<hoglsrgmin)hoglsrg=hoglsrgmin;
-			for(int a=hoglsrg;a<=48;a++){
-				string emrw=(a*0.5).ToString();
-				comboST.Items.Add(emrw);
-				if(emrw==gyomasuumas)isfounded=true;
+			int STfirst=(int)(1+hbyw*fsize*1.1m);
+			int STfirstmin=(int)Math.Ceiling(1.4m*SA);
+			if(STfirst<STfirstmin)STfirst=STfirstmin;
+			for(int a=STfirst;a<=48;a++){
+				string STitem=(a*0.5).ToString();
+				comboST.Items.Add(STitem);
+				if(STitem==STprevious)isfounded=true;
 			}
-			if(isfounded)comboST.SelectedItem=gyomasuumas;
+			if(isfounded)comboST.SelectedItem=STprevious;
 			else comboST.SelectedIndex=0;
 			if(par.textpanel==null)return;
 			par.textpanel.rich.Select();
@@ -115,26 +115,26 @@ public class ControlPanel2 : Panel{
 		comboST.SelectedIndex=5;//invokeしないと例えば4とかが入っても5に強制されてしまう(ST最小は6.5と思う)
 		par.setSAST(decimal.Parse(comboSA.SelectedItem.ToString()),decimal.Parse(comboST.SelectedItem.ToString()));
 
-		Label label5=new Label();
+		Label labelST=new Label();
 
-		label4.SetBounds(110,3,39,30);
+		labelSA.SetBounds(110,3,39,30);
 		comboSA.SetBounds(150,5,44,20);
-		label5.SetBounds(210,3,39,30);
+		labelST.SetBounds(210,3,39,30);
 		comboST.SetBounds(250,5,44,20);
 
-		label5.Text="行幅(mm)";
+		labelST.Text="行幅(mm)";
 
 		comboSA.MaxDropDownItems=88;
 		comboST.MaxDropDownItems=44;
 
-		Controls.Add(label4);
-		Controls.Add(label5);
+		Controls.Add(labelSA);
+		Controls.Add(labelST);
 		Controls.Add(comboSA);
 		Controls.Add(comboST);
 
-		Label label6=new Label();
-		label6.Text="ページ";
-		label6.SetBounds(310,3,39,30);
+		Label labelP=new Label();
+		labelP.Text="ページ";
+		labelP.SetBounds(310,3,39,30);
 		comboP.SetBounds(350,5,44,20);
 		comboP.MaxDropDownItems=100;
 
@@ -148,7 +148,7 @@ public class ControlPanel2 : Panel{
 			par.panele.Invalidate();
 		};//↓これでtextpanel==nullも吸収できる
 		comboP.SelectedIndex=0;
-		Controls.Add(label6);
+		Controls.Add(labelP);
 
 		Controls.Add(comboP);
 	}

@@ -28,7 +28,7 @@ public class DesignPanel : Panel
 	/// <summary>
 	/// 全面の最初の作成bitmap
 	/// </summary>
-	Bitmap bmbasez;
+	Bitmap bmbase;
 	
 	float _Lmm = 31f;
 	float _Tmm = 25f;
@@ -135,7 +135,7 @@ public class DesignPanel : Panel
 		}
 	}
 
-	public bool waitingselectionz = false;
+	public bool waitingselection = false;
 
 	public Brush brush = new System.Drawing.SolidBrush(System.Drawing.Color.Orange);
 	public Brush myOrangeBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Orange);
@@ -158,18 +158,18 @@ public class DesignPanel : Panel
 
 	System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 
-	int sawf = 0;
+	int refreshesleft = 0;
 
 	public DesignPanel(MyForm partf)
 	{
 		par = partf;
 		timer.Tick += (object o, EventArgs e) =>
 		{
-			if(sawf>0)
+			if(refreshesleft>0)
 			{
 				this.Refresh();
-				sawf--;
-				if (sawf == 0) timer.Stop();
+				refreshesleft--;
+				if (refreshesleft == 0) timer.Stop();
 			}
 		};
 		timer.Interval = 200;
@@ -193,13 +193,13 @@ public class DesignPanel : Panel
 	{
 		float f = 2;
 
-		if (this.bmbasez != null) this.bmbasez.Dispose();
-		this.bmbasez = new Bitmap((int)(par.paperwidthmm * f) + 1, (int)(par.paperheightmm * f) + 1);
+		if (this.bmbase != null) this.bmbase.Dispose();
+		this.bmbase = new Bitmap((int)(par.paperwidthmm * f) + 1, (int)(par.paperheightmm * f) + 1);
 
-		this.Width = this.bmbasez.Width;
-		this.Height = this.bmbasez.Height;
+		this.Width = this.bmbase.Width;
+		this.Height = this.bmbase.Height;
 
-		Graphics gr = GraphicExtention.getGraphics(this.bmbasez);
+		Graphics gr = GraphicExtension.getGraphics(this.bmbase);
 
 		float dd = 10 * f;
 		for (int i = 0; i < 1000; i++)
@@ -231,7 +231,7 @@ public class DesignPanel : Panel
 		if (whitepanel == null) return;
 		float f = 2;
 
-		g.DrawImage(bmbasez, 0, 0);
+		g.DrawImage(bmbase, 0, 0);
 
 		float width = par.paperwidthmm;
 		float height = par.paperheightmm;
@@ -327,25 +327,25 @@ public class DesignPanel : Panel
 		g.DrawLine(redpen, 0, 0, pwidth, 0);
 		g.DrawLine(redpen, 0, pheight, pwidth, pheight);
 
-		g.DrawString(par.PPSZCIz.PaperName + ",  " + par.textpanel.fontname, myFont10, myBlackBrush, 8, 6);
+		g.DrawString(par.papersize.PaperName + ",  " + par.textpanel.fontname, myFont10, myBlackBrush, 8, 6);
 
 		g.TranslateTransform(Lpixel, Tpixel);
 
-		int tate = int.Parse(par.controlPanel2.comboP.SelectedItem.ToString());
-		int YOKO = par.getNT();
-		int NAGA = par.getNA();
+		int page = int.Parse(par.controlPanel2.comboP.SelectedItem.ToString());
+		int nt = par.getNT();
+		int na = par.getNA();
 
-		if (tate == 0)
+		if (page == 0)
 		{
 			if (!par.menu_Mode_Vertical.Checked)
 			{
-				for (int j = 1; j < NAGA; j++)
+				for (int j = 1; j < na; j++)
 				{
 					float ffx = j * SWpixel;
 					g.DrawLine(bluepen, ffx, 0, ffx, whiteHpixel);
 				}
 
-				for (int j = 1; j < YOKO; j++)
+				for (int j = 1; j < nt; j++)
 				{
 					float ffy = j * SHpixel;
 					g.DrawLine(bluepen, 0, ffy, whiteWpixel, ffy);
@@ -353,13 +353,13 @@ public class DesignPanel : Panel
 			}
 			else
 			{
-				for (int j = 1; j < YOKO; j++)
+				for (int j = 1; j < nt; j++)
 				{
 					float ffx = j * SWpixel;
 					g.DrawLine(bluepen, ffx, 0, ffx, whiteHpixel);
 				}
 
-				for (int j = 1; j < NAGA; j++)
+				for (int j = 1; j < na; j++)
 				{
 					float ffy = j * SHpixel;
 					g.DrawLine(bluepen, 0, ffy, whiteWpixel, ffy);
@@ -367,17 +367,17 @@ public class DesignPanel : Panel
 			}
 		}
 
-		if (tate >= 1)
+		if (page >= 1)
 		{
 			par.textpanel.setfontdesign();
 
 			if (!par.menu_Mode_Vertical.Checked)
 			{
-				par.textpanel.DesignHoriz(g, tate, 2);
+				par.textpanel.DesignHoriz(g, page, 2);
 			}
 			else
 			{
-				par.textpanel.DesignVerti(g, tate, 2, "design");
+				par.textpanel.DesignVerti(g, page, 2, "design");
 			}
 		}
 	}
@@ -452,7 +452,7 @@ public class DesignPanel : Panel
 		{
 			int x = Cursor.Position.X;
 			int y = Cursor.Position.Y;
-			bool reloadz = false;
+			bool reload = false;
 
 			if (this.Cursor != Cursors.SizeNS)
 			{
@@ -461,7 +461,7 @@ public class DesignPanel : Panel
 					int dx = x - Xprev;
 					Xprev = x;
 					Lmm = Lmm + dx / 30f;
-					reloadz = true;
+					reload = true;
 				}
 			}
 
@@ -472,11 +472,11 @@ public class DesignPanel : Panel
 					int dy = y - Yprev;
 					Yprev = y;
 					Tmm = Tmm + dy / 30f;
-					reloadz = true;
+					reload = true;
 				}
 			}
 
-			if (reloadz)
+			if (reload)
 			{
 				this.Refresh();
 			}
@@ -549,7 +549,7 @@ public class DesignPanel : Panel
 			if (moving == true)
 			{
 				moving = false;
-				sawf = 2;
+				refreshesleft = 2;
 				timer.Start();
 			}
 		}
@@ -569,7 +569,7 @@ public class DesignPanel : Panel
 
 		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 
-		int sawf = 0;
+		int refreshesleft = 0;
 
 		public WhitePanel(DesignPanel paneletf)
 		{
@@ -587,11 +587,11 @@ public class DesignPanel : Panel
 
 			timer.Tick += (object o, EventArgs e) =>
 			{
-				if (sawf > 0)
+				if (refreshesleft > 0)
 				{
 					panele.Refresh();
-					sawf--;
-					if (sawf == 0) timer.Stop();
+					refreshesleft--;
+					if (refreshesleft == 0) timer.Stop();
 				}
 			};
 			timer.Interval = 200;
@@ -612,7 +612,7 @@ public class DesignPanel : Panel
 			else
 			{
 				moving = false;
-				sawf = 2;
+				refreshesleft = 2;
 			}
 		}
 

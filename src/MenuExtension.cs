@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-public static class MenuExtention {
+public static class MenuExtension {
 	//拡張メソッド (Extended Method)
 
 	public static ToolStripMenuItem addItem(this MenuStrip par,string str){
@@ -66,7 +66,7 @@ public static class MenuExtention {
 	}
 }
 
-public static class GraphicExtention {
+public static class GraphicExtension {
 	public static Graphics getGraphics(this Image img){
 		return Graphics.FromImage(img);
 	}

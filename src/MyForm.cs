@@ -20,10 +20,10 @@ public class MyForm : Form
     private MenuStrip mainMenu;
 
     private string strlandscapefinit;
-    public ToolStripMenuItem menu_File_Precisez;
-    public ToolStripMenuItem menu_File_Printerz;
+    public ToolStripMenuItem menu_File_Precise;
+    public ToolStripMenuItem menu_File_Printer;
     public  ToolStripMenuItem menu_File_Swapdir;
-    public ToolStripMenuItem menu_Modez;
+    public ToolStripMenuItem menu_Mode;
     public ToolStripMenuItem menu_Mode_Design;
     public ToolStripMenuItem menu_Mode_Vertical;
     public ToolStripMenuItem menu_Mode_Bag;
@@ -91,7 +91,7 @@ public class MyForm : Form
     string psdefo;
     string strpapersizetoset;
 
-    private int nyz = 1;
+    private int activationsleft = 1;
 
     //--------------------------------------------------------------------------->
     public int minimulwidth = 0;
@@ -117,7 +117,7 @@ public class MyForm : Form
     }
 
     private PaperSize _papersize = new PaperSize("A4", 827, 1169);
-    public PaperSize PPSZCIz
+    public PaperSize papersize
     {
         get { return _papersize; }
         set
@@ -155,11 +155,11 @@ public class MyForm : Form
     }
 
     //--------------------------------------------------------------------------->
-    void on_menu_File_Precise_CheckedChangedz(object o, EventArgs e)
+    void on_menu_File_Precise_CheckedChanged(object o, EventArgs e)
     {
         this.Cursor = Cursors.WaitCursor;
 
-        foreach (ToolStripMenuItem item1 in menu_File_Printerz.DropDownItems)
+        foreach (ToolStripMenuItem item1 in menu_File_Printer.DropDownItems)
         {
             bool bprd = false;
             // if boxitem1 = chosen printer
@@ -178,9 +178,9 @@ public class MyForm : Form
                 string ppsnox = ppsz.ToString();
 
                 if (bprd && item.Checked)
-                    PPSZCIz = ppsz;
+                    papersize = ppsz;
 
-                if (menu_File_Precisez.Checked)
+                if (menu_File_Precise.Checked)
                 {
                     ppsnov = ppsnox;
                 }
@@ -200,7 +200,7 @@ public class MyForm : Form
     {
         ToolStripMenuItem xitem = (ToolStripMenuItem)sender;
         printername = xitem.Text;
-        foreach (ToolStripMenuItem item in menu_File_Printerz.DropDownItems)
+        foreach (ToolStripMenuItem item in menu_File_Printer.DropDownItems)
         {
             if (item != xitem)
                 item.Checked = false;
@@ -210,7 +210,7 @@ public class MyForm : Form
         {
             if (item.Checked)
             {
-                PPSZCIz = (PaperSize)hsizebyitempp[item];
+                papersize = (PaperSize)hsizebyitempp[item];
                 break;
             }
         }
@@ -507,8 +507,8 @@ public class MyForm : Form
         menu.addItem("プレーン開く(&Q)", openplane);
         menu.addItem("プレーン名前をつけて保存(&P)", saveplane);
         menu.addItem(new ToolStripSeparator());
-        menu_File_Precisez = menu.addItem("紙サイズの詳細表示");
-        menu_File_Printerz = menu.addItem("プリンタと紙サイズ");
+        menu_File_Precise = menu.addItem("紙サイズの詳細表示");
+        menu_File_Printer = menu.addItem("プリンタと紙サイズ");
         PrintDocument thePrintDocument = new PrintDocument();
         thePrintDocument.PrinterSettings = new PrinterSettings();
         thePrintDocument.PrintController = new StandardPrintController();
@@ -520,7 +520,7 @@ public class MyForm : Form
 
         foreach (string prn in PrinterSettings.InstalledPrinters)
         {
-            ToolStripMenuItem menu1 = menu_File_Printerz.addItem(prn);
+            ToolStripMenuItem menu1 = menu_File_Printer.addItem(prn);
             menu1.CheckOnClick = true;
             menu1.Click += Eachprinter_Click;
 
@@ -542,7 +542,7 @@ public class MyForm : Form
                 string pspv = ps.PaperName;
                 ToolStripMenuItem menu2 = menu1.addItem(pspv);
                 menu2.CheckOnClick = true;
-                if (menu_File_Precisez.Checked)
+                if (menu_File_Precise.Checked)
                     pspv = pspx;
                 hitemprbyitempp.Add(menu2, menu1);
 
@@ -551,7 +551,7 @@ public class MyForm : Form
                 menu2.Click += (object sender, EventArgs e) =>
                 {
                     ToolStripMenuItem item = (ToolStripMenuItem)sender;
-                    PPSZCIz = (PaperSize)hsizebyitempp[item];
+                    papersize = (PaperSize)hsizebyitempp[item];
                     ToolStripMenuItem xitem = (ToolStripMenuItem)hitemprbyitempp[item];
                     foreach (ToolStripMenuItem item1 in xitem.DropDownItems)
                     {
@@ -569,10 +569,10 @@ public class MyForm : Form
             }
         }
 
-        menu_File_Precisez.CheckedChanged += new EventHandler(on_menu_File_Precise_CheckedChangedz);
-        menu_File_Precisez.CheckOnClick = true;
+        menu_File_Precise.CheckedChanged += new EventHandler(on_menu_File_Precise_CheckedChanged);
+        menu_File_Precise.CheckOnClick = true;
 
-        on_menu_File_Precise_CheckedChangedz(menu_File_Precisez, null);
+        on_menu_File_Precise_CheckedChanged(menu_File_Precise, null);
 
         menu_File_Swapdir = menu.addItem("紙の縦横入替／そのまま");
         menu_File_Swapdir.CheckOnClick = true;
@@ -594,11 +594,11 @@ public class MyForm : Form
         menu.addItem("印刷", null, (object o, EventArgs e) =>
         {
             thePrintDocument.PrinterSettings.PrinterName = printername;
-            thePrintDocument.DefaultPageSettings.PaperSize = PPSZCIz;
+            thePrintDocument.DefaultPageSettings.PaperSize = papersize;
             thePrintDocument.DefaultPageSettings.Landscape = menu_File_Swapdir.Checked;
 
             regprintername.SetValue("string", printername);
-            regpapersize.SetValue("string", PPSZCIz.ToString());
+            regpapersize.SetValue("string", papersize.ToString());
             reglandscapef.SetValue("string", menu_File_Swapdir.Checked.ToString());
 
             DialogBoxPages xx = new DialogBoxPages(this);
@@ -662,7 +662,7 @@ public class MyForm : Form
                 controlPanel2.Visible = false;
                 textpanel.Visible = true;
                 textpanel.hscr.Visible = true;
-                textpanel.vscrz.Visible = true;
+                textpanel.vscr.Visible = true;
                 DesignPanel p = panele;
                 if (panele != null)
                 {
@@ -700,7 +700,7 @@ public class MyForm : Form
                 controlPanel2.Visible = true;
                 textpanel.Visible = false;
                 textpanel.hscr.Visible = false;
-                textpanel.vscrz.Visible = false;
+                textpanel.vscr.Visible = false;
 
                 textpanel.setfontdesign();
 
@@ -718,7 +718,7 @@ public class MyForm : Form
 
 
         textpanel.Visible = false;
-        textpanel.hscr.Visible = textpanel.vscrz.Visible = false;
+        textpanel.hscr.Visible = textpanel.vscr.Visible = false;
 
         menu_File_Swapdir.Checked = bool.Parse(strlandscapefinit);
         menu_Mode_Vertical = menu.addItem("縦書き／横書き");
@@ -744,7 +744,7 @@ public class MyForm : Form
             else
             {
                 textpanel.overpanel.Cursor = cursorhoriz;
-                controlPanel.prepcombohorizontalz();
+                controlPanel.prepcombohorizontal();
                 menu.DropDownItems.RemoveAt(2);
                 textpanel.overpanel.Refresh();
                 textpanel.Refresh();
@@ -835,31 +835,31 @@ public class MyForm : Form
         }
 
         menu_Color = new ToolStripMenuItem("罫色(&C)");
-        ToolStripMenuItem menuitem0;
+        ToolStripMenuItem menuitem;
         foreach (Color color in colors)
         {
-            menuitem0 = menu_Color.addItem(color.Name, colorselector);
-            menuitem0.CheckOnClick = true;
+            menuitem = menu_Color.addItem(color.Name, colorselector);
+            menuitem.CheckOnClick = true;
         }
 
         setColor();
 
-        int iiz = 32;
-        Bitmap bimap0 = new Bitmap(iiz, iiz);
-        Graphics g0 = Graphics.FromImage(bimap0);
-        g0.Clear(Color.Transparent);
-        g0.DrawLine(Pens.Black, 16, 1, 16, 30);
-        g0.DrawLine(Pens.Black, 12, 1, 20, 1);
-        g0.DrawLine(Pens.Black, 12, 30, 20, 30);
-        cursorhoriz = new Cursor(bimap0.GetHicon());
+        int cursorsize = 32;
+        Bitmap bitmap = new Bitmap(cursorsize, cursorsize);
+        Graphics g = Graphics.FromImage(bitmap);
+        g.Clear(Color.Transparent);
+        g.DrawLine(Pens.Black, 16, 1, 16, 30);
+        g.DrawLine(Pens.Black, 12, 1, 20, 1);
+        g.DrawLine(Pens.Black, 12, 30, 20, 30);
+        cursorhoriz = new Cursor(bitmap.GetHicon());
 
-        bimap0 = new Bitmap(iiz, iiz);
-        g0 = Graphics.FromImage(bimap0);
-        g0.Clear(Color.Transparent);
-        g0.DrawLine(Pens.Black, 1, 16, 30, 16);
-        g0.DrawLine(Pens.Black, 1, 12, 1, 20);
-        g0.DrawLine(Pens.Black, 30, 12, 30, 20);
-        cursorvert = new Cursor(bimap0.GetHicon());
+        bitmap = new Bitmap(cursorsize, cursorsize);
+        g = Graphics.FromImage(bitmap);
+        g.Clear(Color.Transparent);
+        g.DrawLine(Pens.Black, 1, 16, 30, 16);
+        g.DrawLine(Pens.Black, 1, 12, 1, 20);
+        g.DrawLine(Pens.Black, 30, 12, 30, 20);
+        cursorvert = new Cursor(bitmap.GetHicon());
 
         theMyForm = this;
         filename = "";
@@ -918,7 +918,7 @@ public class MyForm : Form
     //===========================================================================
     protected override void OnActivated(EventArgs e)
     {
-        if (nyz > 0)
+        if (activationsleft > 0)
         {
             textpanel.fsizeB = textpanel.F * 7.2f * 0.254f;
             textpanel.fsizeA = textpanel.F * 0.254f * 4;
@@ -927,7 +927,7 @@ public class MyForm : Form
             textpanel.resize();
             textpanel.overpanel.Invalidate();
 
-            nyz--;
+            activationsleft--;
         }
     }
 
@@ -1014,7 +1014,7 @@ public class MyForm : Form
         textpanel.rich.Dispose();
 
         string pn = printername;
-        string ps = PPSZCIz.ToString();
+        string ps = papersize.ToString();
 
         string lft = menu_File_Swapdir.Checked.ToString();
         regprintername.SetValue("string", pn);

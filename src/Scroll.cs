@@ -101,7 +101,7 @@ public class Scroll:Panel {
 	Panel btfrom = new Panel();
 	Panel btto = new Panel();
 	Panel btM = new Panel();
-	PaintEventHandler paintform,painttoof,paintM;
+	PaintEventHandler paintfrom,paintto,paintM;
 
 // constuctor
 
@@ -119,14 +119,14 @@ public class Scroll:Panel {
 		btfrom.Click+=delegate(Object o,EventArgs e){
 			bas--;
 			if(bas<0)bas=0;
-			_setmechaFTG();
+			_setmechanical();
 		};
 
 		btto.Click+=delegate(Object o,EventArgs e){
 			bas++;
 			if(bas>whole-view)bas=whole-view;
 			if(bas < 0)bas=0;
-			_setmechaFTG();
+			_setmechanical();
 		};
 
 		this.MouseDown+=delegate(Object o,MouseEventArgs e){
@@ -140,16 +140,16 @@ public class Scroll:Panel {
 				bas-=largechange;
 				if(bas < 0)bas=0;
 			}
-			_setmechaFTG();
+			_setmechanical();
 			//代理コールでやるイベントが他と一緒にemitされていくので、bugはない
 		};
 
 		btM.MouseDown+=delegate(Object o,MouseEventArgs edummy){
 			Point p = Control.MousePosition;
-			int hokousa=p.X;
-			if(this.Width<this.Height)hokousa=p.Y;
-			if(inversef)devipivot=-hokousa-pbase;
-			else devipivot=hokousa-pbase;
+			int pos=p.X;
+			if(this.Width<this.Height)pos=p.Y;
+			if(inversef)devipivot=-pos-pbase;
+			else devipivot=pos-pbase;
 			dragging=true;
 		};
 
@@ -207,7 +207,7 @@ public class Scroll:Panel {
 		_setM();
 	}
 
-	void _setmechaFTG(){
+	void _setmechanical(){
 		if(whole-view==0)pbase=0;else pbase=bas*_proomtot()/(whole-view);
 		BaseChangedMechanical(this,bas);
 		BaseChangedAnyway(this,bas);
@@ -215,23 +215,23 @@ public class Scroll:Panel {
 	}
 
 	void _setwhkernel(){
-		btfrom.Paint-=paintform;btto.Paint-=paintform;btfrom.Paint-=painttoof;btto.Paint-=painttoof;
+		btfrom.Paint-=paintfrom;btto.Paint-=paintfrom;btfrom.Paint-=paintto;btto.Paint-=paintto;
 		if(this.Width > this.Height){
 			Q=this.Height;
 			pwhole=this.Width-Q-Q;
-			Panel form=btfrom;
-			Panel toof=btto;
-			if(inversef){toof=btfrom;form=btto;}
-			form.SetBounds(0,0,Q,Q);
-			toof.SetBounds(pwhole+Q,0,Q,Q);
-			form.Paint+=paintform=delegate(Object o,PaintEventArgs e){
+			Panel frompanel=btfrom;
+			Panel topanel=btto;
+			if(inversef){topanel=btfrom;frompanel=btto;}
+			frompanel.SetBounds(0,0,Q,Q);
+			topanel.SetBounds(pwhole+Q,0,Q,Q);
+			frompanel.Paint+=paintfrom=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
 				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q*3/4);
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q/4);
 			};
-			toof.Paint+=painttoof=delegate(Object o,PaintEventArgs e){
+			topanel.Paint+=paintto=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
 				Pen pn=Pens.Black;
@@ -241,19 +241,19 @@ public class Scroll:Panel {
 		}else{
 			Q=this.Width;
 			pwhole=this.Height-Q-Q;
-			Panel form=btfrom;
-			Panel toof=btto;
-			if(inversef){toof=btfrom;form=btto;}
-			form.SetBounds(0,0,Q,Q);
-			toof.SetBounds(0,pwhole+Q,Q,Q);
-			form.Paint+=paintform=delegate(Object o,PaintEventArgs e){
+			Panel frompanel=btfrom;
+			Panel topanel=btto;
+			if(inversef){topanel=btfrom;frompanel=btto;}
+			frompanel.SetBounds(0,0,Q,Q);
+			topanel.SetBounds(0,pwhole+Q,Q,Q);
+			frompanel.Paint+=paintfrom=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
 				Pen pn=Pens.Black;
 				g.DrawLine(pn,Q/4,Q/2,Q/2,Q/4);
 				g.DrawLine(pn,Q*3/4,Q/2,Q/2,Q/4);
 			};
-			toof.Paint+=painttoof=delegate(Object o,PaintEventArgs e){
+			topanel.Paint+=paintto=delegate(Object o,PaintEventArgs e){
 				Graphics g=e.Graphics;
 				g.Clear(Color.White);
 				Pen pn=Pens.Black;

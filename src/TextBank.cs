@@ -4,7 +4,7 @@ using static InCertif;
 
 public class TextBank
 {
-    public int ptrtextsnowz = 0;
+    public int ptrtextsnow = 0;
 
     private MyForm par;
 
@@ -20,7 +20,7 @@ public class TextBank
     public List<int> intsclip = new List<int>();
     string privateclipboard = "";
 
-    public int ixrealz = 0;
+    public int ixreal = 0;
 
 
     public string _text = "";
@@ -47,7 +47,7 @@ public class TextBank
         }
     }
 
-    public int TBB
+    public int totallines
     {
         get
         {
@@ -206,7 +206,7 @@ public class TextBank
                     break;
             }
 
-            ixrealz = placeLs[_iL].A;
+            ixreal = placeLs[_iL].A;
             par.textpanel.overpanel.Refresh();
         }
         else
@@ -328,7 +328,7 @@ public class TextBank
                     break;
             }
 
-            ixrealz = placeLs[_iL].A;
+            ixreal = placeLs[_iL].A;
             par.textpanel.overpanel.Refresh();
         }
     }
@@ -420,8 +420,8 @@ public class TextBank
         for (int i = 0; i < text.Length; i++)
         {
             char icaracteri = text[i];
-            int in1 = numsbycode(ref inmodelinetop, icaracteri);
-            wofi.Add(in1);
+            int width = numsbycode(ref inmodelinetop, icaracteri);
+            wofi.Add(width);
             if (icaracteri == '\n')
             {
                 //in0. text: $place[plscount-1]
@@ -502,9 +502,9 @@ public class TextBank
         }
         else
         {
-            if ((_textshence[ptrtextsnowz] != _text) || (!equalf(_modifshence[ptrtextsnowz], modifs)))
+            if ((_textshence[ptrtextsnow] != _text) || (!equalf(_modifshence[ptrtextsnow], modifs)))
             {
-                for (int i = _textshence.Count - 1; i > ptrtextsnowz; i--)
+                for (int i = _textshence.Count - 1; i > ptrtextsnow; i--)
                 {
                     _textshence.RemoveAt(i);
                     _modifshence.RemoveAt(i);
@@ -513,7 +513,7 @@ public class TextBank
                 _textshence.Add(_text); //ADD
                 _modifshence.Add(copylist(modifs));
                 _cursorhence.Add(getcursori());
-                ptrtextsnowz++;
+                ptrtextsnow++;
             }
         }
     }
@@ -573,7 +573,7 @@ public class TextBank
         }
         for (; iPlace > 0; iPlace--)
         {
-            if (placeLs[iPlace].A <= ixrealz)
+            if (placeLs[iPlace].A <= ixreal)
             {
                 break;
             }
@@ -602,7 +602,7 @@ public class TextBank
         {
             TextPlace checkpl = placeLs[iPlace];
 
-            if (checkpl.A > ixrealz || checkpl.Ttotal != newitarget)
+            if (checkpl.A > ixreal || checkpl.Ttotal != newitarget)
             {
                 break;
             }
@@ -671,29 +671,29 @@ public class TextBank
         else if (_iL == _iR)
         {
             par.textpanel.richtowardcursornonreal();
-            ixrealz = placeLs[_iL].A;
+            ixreal = placeLs[_iL].A;
         }
     }
 
     public void tofore()
     {
-        if (ptrtextsnowz < _textshence.Count - 1)
+        if (ptrtextsnow < _textshence.Count - 1)
         {
-            ptrtextsnowz++;
-            _text = _textshence[ptrtextsnowz];
-            modifs = copylist(_modifshence[ptrtextsnowz]);
-            setcursoripre(_cursorhence[ptrtextsnowz]);
+            ptrtextsnow++;
+            _text = _textshence[ptrtextsnow];
+            modifs = copylist(_modifshence[ptrtextsnow]);
+            setcursoripre(_cursorhence[ptrtextsnow]);
         }
     }
 
     public void tobefore()
     {
-        if (ptrtextsnowz > 0)
+        if (ptrtextsnow > 0)
         {
-            ptrtextsnowz--;
-            _text = _textshence[ptrtextsnowz];
-            modifs = copylist(_modifshence[ptrtextsnowz]);
-            setcursoripre(_cursorhence[ptrtextsnowz]);
+            ptrtextsnow--;
+            _text = _textshence[ptrtextsnow];
+            modifs = copylist(_modifshence[ptrtextsnow]);
+            setcursoripre(_cursorhence[ptrtextsnow]);
         }
     }
 

@@ -55,7 +55,7 @@ public class TextPanel : Panel
     public OverPanel overpanel;
 
     public MyRich rich;
-    public Scroll vscrz;
+    public Scroll vscr;
     public Scroll hscr;
 
     private Timer timer;
@@ -64,7 +64,7 @@ public class TextPanel : Panel
 
     private bool cursoron;
 
-    private int TBBconv = 0;
+    private int totallinesprev = 0;
 
     public int delta = 0;
     public int ETshift = 0;
@@ -94,7 +94,7 @@ public class TextPanel : Panel
         fsize4fA = float.Parse("14") * 4 * 0.254f;
         fsize4fB = (float.Parse("14") * 7.2f) * 0.254f;
 
-        vscrz = new Scroll();
+        vscr = new Scroll();
         hscr = new Scroll();
 
         hscr.setinverse(true);
@@ -111,10 +111,10 @@ public class TextPanel : Panel
         controlstf.Add(this);
         Controls.Add(overpanel);
 
-        par.Controls.Add(vscrz);
+        par.Controls.Add(vscr);
         par.Controls.Add(hscr);
 
-        vscrz.BaseChangedAnyway += (o, e) =>
+        vscr.BaseChangedAnyway += (o, e) =>
         {
             setETshift();
             overpanel.Refresh();
@@ -130,7 +130,7 @@ public class TextPanel : Panel
         };
 
         hscr.MouseWheel += new MouseEventHandler(hscrMouseWheel);
-        vscrz.MouseWheel += new MouseEventHandler(vscrMouseWheel);
+        vscr.MouseWheel += new MouseEventHandler(vscrMouseWheel);
         MouseWheel += new MouseEventHandler(vscrMouseWheel);
         MouseWheel += new MouseEventHandler(hscrMouseWheel);
 
@@ -157,9 +157,9 @@ public class TextPanel : Panel
     public void onpaint(PaintEventArgs e)
     {
         textbank.Step2();
-        if (textbank.TBB != TBBconv)
+        if (textbank.totallines != totallinesprev)
         {
-            TBBconv = textbank.TBB;
+            totallinesprev = textbank.totallines;
             resize();
         }
 
@@ -297,7 +297,7 @@ public class TextPanel : Panel
         }
         else
         {
-            ETshift = vscrz.getbase() - Tbase;
+            ETshift = vscr.getbase() - Tbase;
         }
     }
 
@@ -322,16 +322,16 @@ public class TextPanel : Panel
         if (!par.menu_Mode_Design.Checked)
         {
             delta = e.Delta;
-            int val0 = vscrz.getbase() - delta * 3 / 5;
-            if (val0 > vscrz.getwhole() - vscrz.getview())
+            int val0 = vscr.getbase() - delta * 3 / 5;
+            if (val0 > vscr.getwhole() - vscr.getview())
             {
-                val0 = vscrz.getwhole() - vscrz.getview();
+                val0 = vscr.getwhole() - vscr.getview();
             }
             if (val0 < 0)
             {
                 val0 = 0;
             }
-            vscrz.setbase(val0);
+            vscr.setbase(val0);
             delta = 0;
         }
     }
@@ -362,13 +362,13 @@ public class TextPanel : Panel
         }
         else
         {
-            logicalTsize = (int)((textbank.TBB) * ITstat + Tbase * 2 + 6);
+            logicalTsize = (int)((textbank.totallines) * ITstat + Tbase * 2 + 6);
             int tmpvalue;
 
             if (par.menu_Mode_Vertical.Checked)
             {
                 practicalTsize = par.ClientRectangle.Width - 4;
-                vscrz.Hide();
+                vscr.Hide();
                 Height = tmpvalue = (int)(IAstat * par.getNA() + Abase * 2 + 4);
                 overpanel.Height = tmpvalue;
                 if (logicalTsize <= practicalTsize)
@@ -409,18 +409,18 @@ public class TextPanel : Panel
                 {
                     Height = tmpvalue = logicalTsize;
                     overpanel.Height = tmpvalue;
-                    vscrz.Hide();
-                    vscrz.setbase(0);
+                    vscr.Hide();
+                    vscr.setbase(0);
                     setETshift();
                 }
                 else
                 {
                     Height = tmpvalue = practicalTsize;
                     overpanel.Height = tmpvalue;
-                    vscrz.Show();
-                    vscrz.SetBounds(getidealscrAhoriz(), 58, 20, practicalTsize - 20);
-                    vscrz.setview(practicalTsize);
-                    vscrz.setwhole(logicalTsize);
+                    vscr.Show();
+                    vscr.SetBounds(getidealscrAhoriz(), 58, 20, practicalTsize - 20);
+                    vscr.setview(practicalTsize);
+                    vscr.setwhole(logicalTsize);
                 }
 
                 int idealwidth = getidealformAhoriz();
@@ -478,7 +478,7 @@ public class TextPanel : Panel
         float ytop = (yceiling - 2f * markwidth) / IT;
         float ybottom = (yfloor + markwidth) / IT;
         float ystart = 0f;
-        float yend = textbank.TBB;
+        float yend = textbank.totallines;
         if (ystart < ytop)
         {
             ystart = ytop;
@@ -552,7 +552,7 @@ public class TextPanel : Panel
         float markwidth = getGraphicWidth(g, '﹅', fontA);
         float xe = (xeast - 2f * markwidth) / IT;
         float xw = (xwest + markwidth) / IT;
-        float xfar = textbank.TBB;
+        float xfar = textbank.totallines;
         float xnear = 0f;
         if (xnear > -xe)
         {

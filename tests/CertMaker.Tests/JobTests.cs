@@ -87,8 +87,8 @@ public class JobTests
             {
                 Assert.Equal(0, f.textbank.getiL());
                 Assert.Equal(3, f.textbank.getiR());
-                Assert.True(f.controlPanel.buttoneffectsz.All(b => b.Visible));
-                f.controlPanel.buttoneffectsz[1].PerformClick();
+                Assert.True(f.controlPanel.buttoneffects.All(b => b.Visible));
+                f.controlPanel.buttoneffects[1].PerformClick();
                 Assert.Equal("222000", H.Marks(f));
                 H.Select(f, 1, 4);
             },
@@ -368,17 +368,17 @@ public class JobTests
         var g = new MyForm { Text = "CertMakerTest" };
         H.Run(g, () =>
         {
-            Assert.Equal("8x10", g.PPSZCIz.PaperName);
+            Assert.Equal("8x10", g.papersize.PaperName);
             Assert.True(H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF").Checked);
             Assert.True(H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "8x10").Checked);
             Assert.True(g.menu_File_Swapdir.Checked);
-            Assert.Equal(g.PPSZCIz.Height * 0.254f, g.paperwidthmm);
+            Assert.Equal(g.papersize.Height * 0.254f, g.paperwidthmm);
             g.menu_File_Swapdir.PerformClick();
-            Assert.Equal(g.PPSZCIz.Width * 0.254f, g.paperwidthmm);
-            Assert.Equal(g.PPSZCIz.Height * 0.254f, g.paperheightmm);
+            Assert.Equal(g.papersize.Width * 0.254f, g.paperwidthmm);
+            Assert.Equal(g.papersize.Height * 0.254f, g.paperheightmm);
             H.Item(g, "ファイル(&F)", "プリンタと紙サイズ", "PDF", "A4").PerformClick();
             H.Item(g, "ファイル(&F)", "紙サイズの詳細表示").PerformClick();
-            Assert.Equal("A4", g.PPSZCIz.PaperName);
+            Assert.Equal("A4", g.papersize.PaperName);
         });
     }
 
@@ -422,17 +422,17 @@ public class JobTests
             () => H.Type(f, string.Concat(Enumerable.Repeat("行\n", 60))),
             () =>
             {
-                Assert.True(f.textpanel.vscrz.Visible);
+                Assert.True(f.textpanel.vscr.Visible);
                 width = f.ClientSize.Width;
                 H.X("mousemove " + H.Screen(f.textpanel.overpanel, 100, 100) + " click 5 click 5");
             },
             () =>
             {
-                Assert.True(f.textpanel.vscrz.getbase() > 0);
+                Assert.True(f.textpanel.vscr.getbase() > 0);
                 // the scroll bar's thumb and arrows keep one painter each however often they move or resize
                 var paint = typeof(Control).GetField("PaintEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 var events = typeof(System.ComponentModel.Component).GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
-                foreach (Control part in f.textpanel.vscrz.Controls)
+                foreach (Control part in f.textpanel.vscr.Controls)
                     Assert.Single(((System.ComponentModel.EventHandlerList)events.GetValue(part))[paint].GetInvocationList());
                 H.X("mousemove " + H.Screen(f.Controls.OfType<Panel>().First(p => p.Cursor == Cursors.SizeNWSE), 10, 17)); // below the scroll bar
             },
