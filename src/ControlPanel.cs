@@ -54,7 +54,6 @@ public class ControlPanel : Panel {
 			par.textpanel.rich.Select();
 			par.textpanel.resize();
 			selectnumber(comboNA,par.getNA());
-			string tor=comboNA.Text;
 			par.setNANT(int.Parse(comboNA.Text),int.Parse(comboNT.Text));
 			par.panele.onsizechanged();
 			par.panele.Invalidate();
@@ -100,10 +99,6 @@ public class ControlPanel : Panel {
 			};
 			Controls.Add(buttoneffects[a]);
 		}
-
-		Label labelzoom=new Label();
-		labelzoom.Text="zoom";
-		labelzoom.SetBounds(360,3,30,30);
 	}
 
 	public void showeffectbuttons(){

@@ -24,7 +24,7 @@ public class ControlPanel2 : Panel{
 		labelSF.Text="フォント(Point)";
 		comboSF.SetBounds(50,5,38,20);
 			for(int a=6;a<=72/3;a++){
-				comboSF.Items.Add((a*1.0).ToString());
+				comboSF.Items.Add(a.ToString());
 			}
 			comboSF.MaxDropDownItems=24+14;
 		comboSA.Items.Add("0");
@@ -53,7 +53,6 @@ public class ControlPanel2 : Panel{
 			comboST.Items.Clear();
 			decimal SA=decimal.Parse((string)comboSA.SelectedItem);
 			int STfirst=(int)(1+hbyw*fsize*2);
-			int STfirstmin=(int)Math.Ceiling(2.4m*SA);
 			for(int a=STfirst;a<=48;a++){
 				string STitem=(a*0.5).ToString();
 				comboST.Items.Add(STitem);
@@ -74,7 +73,6 @@ public class ControlPanel2 : Panel{
 		labelSA.Text="歩幅(mm)";
 
 		comboSF.SelectedIndex=8;//FontFrmNameがどこかの時点で有効になるはずなのでそういう順番でプログラムを書くことが必要
-		string fontorg=comboSF.SelectedItem.ToString();
 
 
 

@@ -263,11 +263,11 @@ public class DesignPanel : Panel
 
 		if (!par.menu_Mode_Vertical.Checked)
 		{
-			g.FillRectangle(whitebrush, (float)(Lpixel - bw), Tpixel, whiteWpixel + sa, whiteHpixel);
+			g.FillRectangle(whitebrush, Lpixel - bw, Tpixel, whiteWpixel + sa, whiteHpixel);
 		}
 		else
 		{
-			g.FillRectangle(whitebrush, Lpixel, (float)(Tpixel - bw), whiteWpixel, whiteHpixel + sa);
+			g.FillRectangle(whitebrush, Lpixel, Tpixel - bw, whiteWpixel, whiteHpixel + sa);
 		}
 
 		// 左右と底の長さを表示
@@ -318,9 +318,9 @@ public class DesignPanel : Panel
 		Pen redpen = Pens.Red;
 
 		g.DrawLine(redpen, (int)Lpixel, 0, (int)Lpixel, pheight);
-		g.DrawLine(redpen, (int)whiteEpixel, 0, (int)whiteEpixel, pheight);
+		g.DrawLine(redpen, whiteEpixel, 0, whiteEpixel, pheight);
 		g.DrawLine(redpen, 0, (int)Tpixel, pwidth, (int)Tpixel);
-		g.DrawLine(redpen, 0, (int)whiteSpixel, pwidth, (int)whiteSpixel);
+		g.DrawLine(redpen, 0, whiteSpixel, pwidth, whiteSpixel);
 
 		g.DrawLine(redpen, 0, 0, 0, pheight);
 		g.DrawLine(redpen, pwidth, 0, pwidth, pheight);
@@ -583,8 +583,6 @@ public class DesignPanel : Panel
 
 			this.Size = new Size((int)(w * a), (int)(h * a));
 
-			int fw = this.Size.Width;
-
 			timer.Tick += (object o, EventArgs e) =>
 			{
 				if (refreshesleft > 0)
@@ -618,9 +616,6 @@ public class DesignPanel : Panel
 
 		public virtual void doOnWhite(Graphics g)
 		{
-			Size size = this.Size;
-			int fw = size.Width;
-			int fh = size.Height;
 		}
 
 	}

@@ -34,13 +34,11 @@ public class MyForm : Form
     decimal ST;
     public int getNT()
     {
-        int n = _NT;
         return _NT;
     }
 
     public int getNA()
     {
-        int n = _NA;
         return _NA;
     }
 
@@ -100,13 +98,10 @@ public class MyForm : Form
     //--------------------------------------------------------------------------->
     private void Renderer()
     {
-        int   nA1 = 1;
         textpanel.DesignHoriz(null, 2, 4);
 
-        int nA2 = 1;
         textpanel.ContinuHoriz(null, 1  , 1);
 
-        int nA3 = 1;
         textpanel.DesignHoriz(null, 2, 4);
     }
 
@@ -170,7 +165,6 @@ public class MyForm : Form
                 bprd = true;
             }
 
-            PrinterSettings.PaperSizeCollection ppszcoll = pps1.PaperSizes;
             foreach (ToolStripMenuItem item in item1.DropDownItems)
             {
                 PaperSize ppsz = (PaperSize)hsizebyitempp[item];
@@ -247,9 +241,6 @@ public class MyForm : Form
             StreamReader reader = new StreamReader(stream, Encoding.Default);
             strlenstat = reader.ReadToEnd();
             stream.Close();
-
-            string temp0 = strlenstat.Replace("\r\n", "\n");
-            string temp = temp0.Replace("\r", "\n");
 
             //--------------------------------------------------------
 
@@ -564,7 +555,6 @@ public class MyForm : Form
                 if (pspx == strpapersizetoset)
                 {
                     menu2.Checked = true;
-                    PaperSize pszz = ps;
                 }
             }
         }
@@ -618,7 +608,6 @@ public class MyForm : Form
         thePrintDocument.PrintPage += (object o, System.Drawing.Printing.PrintPageEventArgs e) =>
         {
             System.Drawing.Graphics graph = e.Graphics;
-            float pix = panele.Lpixel;
             graph.ResetTransform();
             graph.TranslateTransform(panele.Lmm * 4, panele.Tmm * 4);
             textpanel.setfontprint();
@@ -663,7 +652,6 @@ public class MyForm : Form
                 textpanel.Visible = true;
                 textpanel.hscr.Visible = true;
                 textpanel.vscr.Visible = true;
-                DesignPanel p = panele;
                 if (panele != null)
                 {
                     panele.Visible = false;
@@ -728,8 +716,6 @@ public class MyForm : Form
             if (menu_Mode_Vertical.Checked)
             {
                 textpanel.overpanel.Cursor = cursorvert;
-                Cursor cur = textpanel.overpanel.Cursor;
-                int am = 1;
                 controlPanel.prepcombovertical();
                 menu_Mode_Bag = menu.addItem("袋綴じ／単純綴じ");
                 menu_Mode_Bag.CheckOnClick = true;
@@ -815,7 +801,6 @@ public class MyForm : Form
     {
         foreach (Color color in colors)
         {
-            string s = color.Name;
             ToolStripMenuItem menuitem = menu.addItem(color.Name, colorselector);
             menuitem.CheckOnClick = true;
             menuitem.Checked = (color == linecolor);
@@ -953,8 +938,6 @@ public class MyForm : Form
 		    return textbank.text;
 	    }
 
-	    int strmlength = (int)stream.Length;
-
 	    byte[] bytesarray_BOM = new byte[3];
 
 	    for (int i = 0; i < 3;i++)
@@ -999,12 +982,9 @@ public class MyForm : Form
 	    StreamReader reader = new StreamReader(stream, enctypefdefault);
 
 	    string strall = reader.ReadToEnd();
-	    Encoding enc = reader.CurrentEncoding;
 	    reader.Close();
 
 	    stream.Close();
-
-	    string strenc = enc.WebName;
 
         return strall;
     }
@@ -1067,7 +1047,6 @@ public class MyForm : Form
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            int z = 20;
             int cx = 20, cy = 20;
             g.FillRectangle(graybrush, cx - 20, cy - 20, 20, 20);
             for (int i = 3; i < 40; i += 4) g.DrawLine(blackPen, cx - i, cy - 2, cx - 2, cy - i);

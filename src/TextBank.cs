@@ -558,16 +558,12 @@ public class TextBank
     public void dec10cursori()
     {
         TextPlace intactpl = placeLs[_iL];
-        int targetTtotal = intactpl.Ttotal;
-        int iB = _iL;
         int iPlace = _iL;
-        int newitarget = 0;
         for (; iPlace > 0; iPlace--)
         {
             TextPlace checkpl = placeLs[iPlace];
             if (checkpl.Ttotal != intactpl.Ttotal)
             {
-                newitarget = checkpl.Ttotal;
                 break;
             }
         }
@@ -585,8 +581,6 @@ public class TextBank
     public void inc10cursori()
     {
         TextPlace intactpl = placeLs[_iL];
-        int targetTtotal = intactpl.Ttotal;
-        int iB = _iL;
         int iPlace = _iL + 1;
         int newitarget = 0;
         for (; iPlace <= text.Length; iPlace++)

@@ -91,8 +91,8 @@ public class TextPanel : Panel
 
         fontname = "ＭＳ ゴシック";
 
-        fsize4fA = float.Parse("14") * 4 * 0.254f;
-        fsize4fB = (float.Parse("14") * 7.2f) * 0.254f;
+        fsize4fA = 14f * 4 * 0.254f;
+        fsize4fB = 14f * 7.2f * 0.254f;
 
         vscr = new Scroll();
         hscr = new Scroll();
@@ -886,7 +886,7 @@ public class TextPanel : Panel
         decimal dIA = par.getSA();
         decimal dIT = par.getST();
         float IA = (float)(dIA * nfold);
-        float IT = (float)(dIT * (decimal)nfold);
+        float IT = (float)(dIT * nfold);
         if (page > textbank.pls.Count)
         {
             MessageBox.Show("最終は" + textbank.pls.Count.ToString() + "ページです。");
@@ -1001,11 +1001,10 @@ public class TextPanel : Panel
                 {
                     str = "◦";
                 }
-                float distan = 0 * fsizeA;
                 float plusdis = 1.2f * fsizeA;
                 float dx0 = getGraphicWidth(g, str[0], fontA);
                 g.DrawString(str, fontB, brush,
-                        -(i + 0.5f) * IT - distan - (dx0 / 1.8f),
+                        -(i + 0.5f) * IT - (dx0 / 1.8f),
                         (np.A + (textbank.wofi[isrc] * 0.5f)) * IA - plusdis);
             }
         }
