@@ -80,7 +80,7 @@ public class ControlPanel : Panel {
 
 		string[] marktexts={" ","﹅","﹆","•","◦","―"};
 		int[] ieffects={ 0, 2, 4, 6, 8, 1 };
-		for(int a=0;a<6;a++){
+		for(int a=0;a<buttoneffects.Length;a++){
 			buttoneffects[a]=new Button();
 			buttoneffects[a].SetBounds(240+a*30,4,25,22);
 			buttoneffects[a].Text=marktexts[a];
@@ -88,7 +88,7 @@ public class ControlPanel : Panel {
 			buttoneffects[a].Visible=false;
 			buttoneffects[a].Click+=delegate(Object o,EventArgs e){
 				par.edited=true;
-				for(int b=0;b<6;b++)if(o==buttoneffects[b]){
+				for(int b=0;b<buttoneffects.Length;b++)if(o==buttoneffects[b]){
 					par.textbank.regionallysetmodi(ieffects[b]);
 					par.textbank.setcursori(par.textbank._iR);
 					par.textpanel.overpanel.Refresh();
@@ -102,13 +102,13 @@ public class ControlPanel : Panel {
 	}
 
 	public void showeffectbuttons(){
-		for(int a=0;a<6;a++){
+		for(int a=0;a<buttoneffects.Length;a++){
 			buttoneffects[a].Visible=true;
 		}
 	}
 
 	public void hideeffectbuttons(){
-		for(int a=0;a<6;a++){
+		for(int a=0;a<buttoneffects.Length;a++){
 			buttoneffects[a].Visible=false;
 		}
 	}

@@ -35,7 +35,7 @@ public class DesignPanel : Panel
 	public float SAmm => float.Parse(par.controlPanel2.comboSA.Text);
 	public float STmm => float.Parse(par.controlPanel2.comboST.Text);
 
-	public float SApixel => SAmm * 2f;
+	public float SApixel => SAmm * Zoom;
 
 	public System.Drawing.Point selectionbegin;
 	public System.Drawing.Point selectionend;
@@ -48,9 +48,9 @@ public class DesignPanel : Panel
 		{
 			if (!par.menu_Mode_Vertical.Checked)
 			{
-				return SAmm * 2f;
+				return SAmm * Zoom;
 			}
-			return STmm * 2f;
+			return STmm * Zoom;
 		}
 	}
 
@@ -60,9 +60,9 @@ public class DesignPanel : Panel
 		{
 			if (!par.menu_Mode_Vertical.Checked)
 			{
-				return STmm * 2f;
+				return STmm * Zoom;
 			}
-			return SAmm * 2f;
+			return SAmm * Zoom;
 		}
 	}
 	public float whiteWmm
@@ -92,9 +92,9 @@ public class DesignPanel : Panel
 			return par.getNA() * SAmm;
 		}
 	}
-	public float whiteWpixel => whiteWmm * 2f;
+	public float whiteWpixel => whiteWmm * Zoom;
 
-	public float whiteHpixel => whiteHmm * 2f;
+	public float whiteHpixel => whiteHmm * Zoom;
 
 	public float Lmm
 	{
@@ -120,8 +120,8 @@ public class DesignPanel : Panel
 		}
 	}
 
-	public float Lpixel => Lmm * 2f;
-	public float Tpixel => Tmm * 2f;
+	public float Lpixel => Lmm * Zoom;
+	public float Tpixel => Tmm * Zoom;
 
 	public WhitePanel whitepanel
 	{
@@ -191,7 +191,7 @@ public class DesignPanel : Panel
 
 	public void onsizechanged()
 	{
-		float f = 2;
+		float f = Zoom;
 
 		if (this.bmbase != null) this.bmbase.Dispose();
 		this.bmbase = new Bitmap((int)(par.paperwidthmm * f) + 1, (int)(par.paperheightmm * f) + 1);
@@ -229,7 +229,7 @@ public class DesignPanel : Panel
 	protected void paintPage(Graphics g)
 	{
 		if (whitepanel == null) return;
-		float f = 2;
+		float f = Zoom;
 
 		g.DrawImage(bmbase, 0, 0);
 
@@ -575,13 +575,11 @@ public class DesignPanel : Panel
 		{
 			panele = paneletf;
 
-			float a = 2;
-
 			float w = panele.whiteWmm;
 			float h = panele.whiteHmm;
 
 
-			this.Size = new Size((int)(w * a), (int)(h * a));
+			this.Size = new Size((int)(w * Zoom), (int)(h * Zoom));
 
 			timer.Tick += (object o, EventArgs e) =>
 			{

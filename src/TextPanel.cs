@@ -635,11 +635,11 @@ public class TextPanel : Panel
             int iA;
             if (par.par.menu_Mode_Vertical.Checked)
             {
-                iA = (int)(0.5 + (e.Y - par.Abase) / 20.0);
+                iA = (int)(0.5 + (e.Y - par.Abase) / IAstat);
             }
             else
             {
-                iA = (int)(0.5 + (e.X - par.Abase) / 20.0);
+                iA = (int)(0.5 + (e.X - par.Abase) / IAstat);
             }
             if (iA < 0)
             {
