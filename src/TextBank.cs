@@ -424,9 +424,7 @@ public class TextBank
             wofi.Add(width);
             if (icaracteri == '\n')
             {
-                //in0. text: $place[plscount-1]
                 placeLs.Add(new TextPlace(iloc, ilineino));
-                //in1. iA si iT:
                 iloc = 0;
                 ilineino++;
                 if ((ilineino - ipai) >= iT)
@@ -437,7 +435,6 @@ public class TextBank
             }
             else if (icaracteri == '\f')
             {
-                //in0. text: $place[plscount-1]
                 placeLs.Add(new TextPlace(iloc, ilineino));
 
                 ilineino++;
@@ -482,7 +479,6 @@ public class TextBank
                         pls.Add(ipai);
                     }
                 }
-                //in0. iA si iT processed
                 placeLs.Add(new TextPlace(iloc, ilineino));
                 iloc += wofi[wofi.Count - 1];
             }
@@ -510,7 +506,7 @@ public class TextBank
                     _modifshence.RemoveAt(i);
                     _cursorhence.RemoveAt(i);
                 }
-                _textshence.Add(_text); //ADD
+                _textshence.Add(_text);
                 _modifshence.Add(copylist(modifs));
                 _cursorhence.Add(getcursori());
                 ptrtextsnow++;
