@@ -253,40 +253,40 @@ public class MyForm : Form
 
             string strlen = strlenstat;
             iconti = 0;
-            string s1 = nexts(strlen);
-            string s2 = nexts(strlen);
-            string s3 = nexts(strlen);
-            string s4 = nexts(strlen);
-            string s5 = nexts(strlen);
-            string s6 = nexts(strlen);
-            string s7 = nexts(strlen);
-            string s8 = nexts(strlen);
-            string s9 = nexts(strlen);
-            string s10 = nexts(strlen);
-            string s11 = nexts(strlen);
-            string s12 = nexts(strlen);
+            string strfont = nexts(strlen);
+            string strcolor = nexts(strlen);
+            string strvertical = nexts(strlen);
+            string strbag = nexts(strlen);
+            string strswap = nexts(strlen);
+            string strNA = nexts(strlen);
+            string strNT = nexts(strlen);
+            string strSF = nexts(strlen);
+            string strSA = nexts(strlen);
+            string strST = nexts(strlen);
+            string strL = nexts(strlen);
+            string strT = nexts(strlen);
 
-            string s13 = nextt(strlen);
-            string s14 = nextt(strlen);
+            nextt(strlen);
+            string strmodifs = nextt(strlen);
 
-            List<int> linelen = modifsfromstr(s14);
+            List<int> modifs = modifsfromstr(strmodifs);
             string strpage = strlen.Substring(iconti + 1);
 
-            fontselect(s1);
-            linecolor = (Color)hashc[s2];
-            menu_Mode_Vertical.Checked = (s3 == "True");
-            if (s4 == "True" && menu_Mode_Bag != null)
+            fontselect(strfont);
+            linecolor = (Color)hashc[strcolor];
+            menu_Mode_Vertical.Checked = (strvertical == "True");
+            if (strbag == "True" && menu_Mode_Bag != null)
                 menu_Mode_Bag.Checked = true;
-            menu_File_Swapdir.Checked = (s5 == "True");
-            controlPanel.comboNA.SelectedItem = s6;
-            controlPanel.comboNT.SelectedItem = s7;
-            controlPanel2.comboSF.SelectedItem = s8;
-            controlPanel2.comboSA.SelectedItem = s9;
-            controlPanel2.comboST.SelectedItem = s10;
-            panele.Lmm = float.Parse(s11);
-            panele.Tmm = float.Parse(s12);
+            menu_File_Swapdir.Checked = (strswap == "True");
+            controlPanel.comboNA.SelectedItem = strNA;
+            controlPanel.comboNT.SelectedItem = strNT;
+            controlPanel2.comboSF.SelectedItem = strSF;
+            controlPanel2.comboSA.SelectedItem = strSA;
+            controlPanel2.comboST.SelectedItem = strST;
+            panele.Lmm = float.Parse(strL);
+            panele.Tmm = float.Parse(strT);
             textbank.text = strpage;
-            textbank.modifs = linelen;
+            textbank.modifs = modifs;
             if(!menu_Mode_Design.Checked)
                 textpanel.prepsizeconti();
             else
@@ -362,34 +362,33 @@ public class MyForm : Form
 
     private void save(object o, EventArgs e)
     {
-        string s1 = textpanel.fontname;
-        Color c = linecolor;
-        string s2 = c.ToString();
-        int ifirst = s2.IndexOf("[");
-        int ilast = s2.IndexOf("]");
-        string s3 = s2.Substring(ifirst + 1, ilast - ifirst - 1);
-        string s4 = menu_Mode_Vertical.Checked.ToString();
-        string s5 = menu_File_Swapdir.Checked.ToString();
-        string s6 = "False";
+        string strfont = textpanel.fontname;
+        string strcolorfull = linecolor.ToString();
+        int ifirst = strcolorfull.IndexOf("[");
+        int ilast = strcolorfull.IndexOf("]");
+        string strcolor = strcolorfull.Substring(ifirst + 1, ilast - ifirst - 1);
+        string strvertical = menu_Mode_Vertical.Checked.ToString();
+        string strswap = menu_File_Swapdir.Checked.ToString();
+        string strbag = "False";
 
-        string s7 = controlPanel.comboNA.SelectedItem.ToString();
-        string s8 = controlPanel.comboNT.SelectedItem.ToString();
-        string s9 = controlPanel2.comboSF.SelectedItem.ToString();
-        string s10 = controlPanel2.comboSA.SelectedItem.ToString();
-        string s11 = controlPanel2.comboST.SelectedItem.ToString();
+        string strNA = controlPanel.comboNA.SelectedItem.ToString();
+        string strNT = controlPanel.comboNT.SelectedItem.ToString();
+        string strSF = controlPanel2.comboSF.SelectedItem.ToString();
+        string strSA = controlPanel2.comboSA.SelectedItem.ToString();
+        string strST = controlPanel2.comboST.SelectedItem.ToString();
 
-        string s12 = panele.Lmm.ToString();
-        string s13 = panele.Tmm.ToString();
+        string strL = panele.Lmm.ToString();
+        string strT = panele.Tmm.ToString();
 
 
         if (menu_Mode_Bag != null && menu_Mode_Bag.Checked)
-            s6 = "True";
+            strbag = "True";
 
-        string s14 = strfrommodifs(textbank.modifs);
+        string strmodifs = strfrommodifs(textbank.modifs);
 
-        string  s15 = textbank.text;
-        string st0 = ";"+s1 + "," + s3 + "," + s4 + "," + s6 + "," + s5 + "," + s7 + "," + s8 + "," + s9 + "," + s10 + "," + s11 + ",";
-        string st1 = s12 + "," + s13 + ",;" + s14 + ";" + s15;
+        string  strpage = textbank.text;
+        string st0 = ";"+strfont + "," + strcolor + "," + strvertical + "," + strbag + "," + strswap + "," + strNA + "," + strNT + "," + strSF + "," + strSA + "," + strST + ",";
+        string st1 = strL + "," + strT + ",;" + strmodifs + ";" + strpage;
 
         strlenstat = st0 + st1;
 
@@ -447,12 +446,12 @@ public class MyForm : Form
 
             textbank.setcursori(0);
 
-            List<int> linelen = new List<int>();
+            List<int> modifs = new List<int>();
             for (int i = 0; i < temp.Length; i++)
-                linelen.Add(0);
+                modifs.Add(0);
 
             textbank.text = temp;
-            textbank.modifs = linelen;
+            textbank.modifs = modifs;
 
             textbank.Step2();
 
